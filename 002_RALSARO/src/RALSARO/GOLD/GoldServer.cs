@@ -1,0 +1,67 @@
+using Perforce.P4;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.Tracing;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Security.AccessControl;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace RALSARO.GOLD
+{
+    using RALSARO.P4;
+
+    /// <summary>
+    /// サーバー機能を持ったクラス
+    /// </summary>
+
+    public class GoldServer : Common.Server {
+        TcpListener? listener;
+        public void Run(RALSARO.Common.Functions function) {
+            listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, LibPort);
+            listener.Start();
+
+            // 終了フラグ
+            while (IsParentRunning()) {
+                if (listener.Pending()) {
+                    var client = listener.AcceptTcpClient();
+                    var stream = client.GetStream();
+
+                    try {
+                        List<byte> byteList = new List<byte>();
+                        var buff = new byte[50];
+                        string jsonResult = "";
+                        int byteSize = 0;
+                        do {
+                            if (stream.CanRead) {
+                                byteSize = stream.Read(buff, 0, buff.Length);
+                                byteList.InsertRange(byteList.Count, buff[..byteSize]);
+                            }
+                        } while (byteSize == buff.Length);
+                        jsonResult += System.Text.Encoding.UTF8.GetString(byteList.ToArray(), 0, byteList.Count);
+                        jsonResult = jsonResult.TrimEnd('\0');
+                        var jsonResponse = function.Exec(jsonResult);
+                        var sendBuf = System.Text.Encoding.UTF8.GetBytes(jsonResponse);
+                        stream.Write(sendBuf, 0, sendBuf.Length);
+                    }
+                    catch (Exception) {
+                    }
+                    finally {
+                        stream.Close();
+                        client.Close();
+                    }
+                }
+                
+                // 待機 (待機しない場合、サーバー処理が待機状態になる・待機しすぎるとストレスになるので pending では 50 ms)
+                System.Threading.Thread.Sleep(50);
+            }
+
+        }
+    }
+}
