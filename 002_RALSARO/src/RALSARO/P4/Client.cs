@@ -64,7 +64,7 @@ namespace RALSARO.P4 {
 				return _connection.Connect(options);
 			}
 			catch (Exception ex) {
-				throw new CsCommon.CommonExeption(Common.ErrorCode.PerforceConnectFailed, ex.Message);
+				throw new CsCommon.CommonExeption(Common.ErrorCode.P4CommandFailed, ex.Message);
 			}
 		}
 		/// <summary>
@@ -75,7 +75,7 @@ namespace RALSARO.P4 {
 		}
 		public List<string>? SyncFiles(string workspace,string depotPath, string? revision = null, string? extension = null) {
 			if (_connection == null || _connection.Status != ConnectionStatus.Online) {
-				throw new CsCommon.CommonExeption(Common.ErrorCode.PerforceNoConnect);
+				throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
 			}
 			depotPath = depotPath.TrimEnd('/');
 			_connection.Login(Password, options, UserName);
@@ -112,12 +112,12 @@ namespace RALSARO.P4 {
 				return syncResult.Select(x => x.LocalPath.ToString()).ToList();
 			}
 			catch (Exception ex) {
-				throw new CsCommon.CommonExeption(Common.ErrorCode.PerforceConnectFailed, ex.Message);
+				throw new CsCommon.CommonExeption(Common.ErrorCode.P4CommandFailed, ex.Message);
 			}
 		}
 		public List<string>? ExportToDirectory(string workspace, string toDir,string depotPath, int fileWriteMode = (int)FileWriteMode.Overwrite, int revision = -1, List<string>? exclusionList = null , bool isRegex = false) {
 			if (_connection == null || _connection.Status != ConnectionStatus.Online) {
-				throw new CsCommon.CommonExeption(Common.ErrorCode.PerforceNoConnect);
+				throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
 			}
 			exclusionList ??= new List<string>();
 			depotPath = depotPath.TrimEnd('/');
@@ -163,7 +163,7 @@ namespace RALSARO.P4 {
 				syncResult = _connection.Client.SyncFiles(syncOptions, fileSpec);
 			}
 			catch (Exception ex) {
-				throw new CsCommon.CommonExeption(Common.ErrorCode.PerforceConnectFailed, ex.Message);
+				throw new CsCommon.CommonExeption(Common.ErrorCode.P4CommandFailed, ex.Message);
 			}
 			if (syncResult == null) return null;
 			var fileList = new List<string>();
@@ -248,7 +248,7 @@ namespace RALSARO.P4 {
 		/// <returns>出力した音声ファイルのパスの一覧を返す。<br />パスが存在しない場合は`null`</returns>
 		public List<string>? ExportAudioToProject(string workspace, string depotPath, string toDir = "",int revision = -1, string extension = "wav", bool toProjectDir = true,string projectPath = "") {
 			if (_connection == null || _connection.Status != ConnectionStatus.Online) {
-				throw new CsCommon.CommonExeption(Common.ErrorCode.PerforceNoConnect);
+				throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
 			}
 			depotPath = depotPath.TrimEnd('/');
 			_connection.Login(Password, options, UserName);

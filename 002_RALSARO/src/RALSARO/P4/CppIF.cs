@@ -28,7 +28,7 @@ namespace RALSARO.P4
             string depotPath = args.GetValueOrDefault("depotPath") ?? "";
             string revision = args.GetValueOrDefault("revision") ?? "";
             string extension = args.GetValueOrDefault("extension") ?? "";
-            if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.PerforceNoConnect);
+            if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
             var workSpacePathList =  p4Client?.SyncFiles(workunit, depotPath, revision, extension);
             var ret = new JsonObject();
             var fileListObj = new JsonArray();
@@ -53,7 +53,7 @@ namespace RALSARO.P4
 				exclusionList = new List<string>();
 			}
 			bool isRegex = bool.Parse(args.GetValueOrDefault("isRegex") ?? "false");
-			if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.PerforceNoConnect);
+			if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
 			var fileList = p4Client?.ExportToDirectory(workspace, toDir, depotPath, fileWriteMode, revision, exclusionList, isRegex);
 			var ret = new JsonObject();
 			var fileListObj = new JsonArray();
@@ -88,7 +88,7 @@ namespace RALSARO.P4
             string extension = args.GetValueOrDefault("extension") ?? "wav";
             bool toProjectDir = bool.Parse(args.GetValueOrDefault("toProjectDir") ?? "false");
             string projectPath = args.GetValueOrDefault("projectPath") ?? "";
-            if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.PerforceNoConnect);
+            if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
             var fileList = p4Client?.ExportAudioToProject(workunit, depotPath,toDir,revision, extension, toProjectDir,projectPath);
             var ret = new JsonObject();
             var fileListObj = new JsonArray();
