@@ -16,7 +16,8 @@ namespace RALSARO.Common
         {
             try
             {
-                if(Process.GetProcessById(ParentProcessID).HasExited == true)
+                using var parent = Process.GetProcessById(ParentProcessID);
+                if(parent.HasExited == true)
                 {
                     return false;
                 }

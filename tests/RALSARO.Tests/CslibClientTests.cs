@@ -20,6 +20,7 @@ namespace RALSARO.Tests {
 			client.CopyToDirectory(folder, "W", "//depot/se", "1");
 			Assert.Equal(new[] { "a.wav", "b.wav" }, Directory.GetFiles(folder).Select(Path.GetFileName).Order());
 			Assert.Equal("a1", File.ReadAllText(Path.Combine(folder, "a.wav")));
+			Assert.ThrowsAny<System.Exception>(() => client.CopyToDirectory(folder, "NoSuchWorkspace", "//depot/se"));
 			client.Disconnect();
 		}
 	}

@@ -28,10 +28,13 @@ namespace RALSARO.Tests {
 				catch (SocketException) when (i < 100) { await Task.Delay(50); }
 			}
 			using (tcp) {
-				var request = JsonSerializer.Serialize(new { FunctionName = "P4_Connect", Args = new { uri = Server, userName = "u", password = "p" } });
+				// A request of a whole number of the server's 50-byte reads, with the sending side left open.
+				var userName = new string('u', 50 - JsonSerializer.Serialize(new { FunctionName = "P4_Connect", Args = new { uri = Server, userName = "", password = "p" } }).Length % 50);
+				var request = JsonSerializer.Serialize(new { FunctionName = "P4_Connect", Args = new { uri = Server, userName, password = "p" } });
+				Assert.Equal(0, request.Length % 50);
 				var stream = tcp.GetStream();
+				tcp.ReceiveTimeout = 10000;
 				stream.Write(Encoding.UTF8.GetBytes(request));
-				tcp.Client.Shutdown(SocketShutdown.Send);
 				var reply = JsonDocument.Parse(new StreamReader(stream).ReadToEnd()).RootElement;
 				Assert.Equal(0, ErrorCode(reply));
 				Assert.True(JsonDocument.Parse(reply.GetProperty("ResultJson").GetString()!).RootElement.GetProperty("isConnected").GetBoolean());

@@ -43,7 +43,7 @@ namespace RALSARO.GOLD
                                 byteSize = stream.Read(buff, 0, buff.Length);
                                 byteList.InsertRange(byteList.Count, buff[..byteSize]);
                             }
-                        } while (byteSize == buff.Length);
+                        } while (byteSize > 0 && (stream.DataAvailable || !IsWholeJson(byteList)));
                         jsonResult += System.Text.Encoding.UTF8.GetString(byteList.ToArray(), 0, byteList.Count);
                         jsonResult = jsonResult.TrimEnd('\0');
                         var jsonResponse = function.Exec(jsonResult);
@@ -62,6 +62,19 @@ namespace RALSARO.GOLD
                 System.Threading.Thread.Sleep(50);
             }
 
+        }
+
+        /// <summary>
+        /// 受信したバイト列が JSON の値として完結しているか (JSON でないものは完結として扱い、そのまま処理する)
+        /// </summary>
+        static bool IsWholeJson(List<byte> bytes) {
+            var reader = new Utf8JsonReader(bytes.ToArray(), false, default);
+            try {
+                return reader.Read() && reader.TrySkip();
+            }
+            catch (JsonException) {
+                return true;
+            }
         }
     }
 }

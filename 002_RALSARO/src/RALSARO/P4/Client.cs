@@ -252,6 +252,7 @@ namespace RALSARO.P4 {
 			}
 			depotPath = depotPath.TrimEnd('/');
 			_connection.Login(Password, options, UserName);
+			var syncRevision = revision; // 指定がなければ各ファイルの最新リビジョンを同期する
 			if (revision <= 0) {
 				P4CommandResult result = _connection.CreateCommand("files", true, depotPath).Run();
 				if (result.TaggedOutput != null && result.TaggedOutput.Count() > 0) {
@@ -278,7 +279,7 @@ namespace RALSARO.P4 {
 
 			}
 
-			return ExportToDirectory(workspace, toDir, depotPath, (int)FileWriteMode.Overwrite, revision, exlusionList, true);
+			return ExportToDirectory(workspace, toDir, depotPath, (int)FileWriteMode.Overwrite, syncRevision, exlusionList, true);
 		}
 
 	}

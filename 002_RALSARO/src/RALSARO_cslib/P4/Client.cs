@@ -97,7 +97,7 @@ namespace RALSARO_cslib.P4
 				return syncResult.Select(x => x.LocalPath.ToString()).ToList();
 			}
 			catch(Exception) {
-				return null;
+				throw;
 			}
 		}
 		public void CopyToDirectory(string folderPath, string workunit, string depotPath, string? revision = null, string extension = "wav") {
