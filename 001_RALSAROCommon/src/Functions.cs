@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using System.Text.Json;
-using CsCommon;
-using System.Runtime.Serialization.Json;
-using System.Security.Principal;
 namespace RALSARO.Common
 {
     public class Functions

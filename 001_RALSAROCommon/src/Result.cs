@@ -1,7 +1,4 @@
 using System;
-using System.Runtime.InteropServices.JavaScript;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace RALSARO.Common
 {

@@ -1,4 +1,3 @@
-using CsCommon;
 namespace RALSARO.Common
 {
     public class Utility

@@ -1,12 +1,9 @@
-using Perforce.P4;
 using RALSARO.P4;
 using System;
 using System.Text.Json;
 using static RALSARO.Common.Functions;
 
 namespace RALSARO.GOLD { 
-	using RALSARO.P4;
-	using System.Text.Json;
 	/// <summary>
 	/// サーバー経由で実行することが可能な処理をまとめたクラス
 	/// </summary>

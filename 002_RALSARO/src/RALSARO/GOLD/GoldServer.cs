@@ -1,22 +1,11 @@
-using Perforce.P4;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.Tracing;
-using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
-using System.Security.AccessControl;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 
 namespace RALSARO.GOLD
 {
-    using RALSARO.P4;
-
     /// <summary>
     /// サーバー機能を持ったクラス
     /// </summary>

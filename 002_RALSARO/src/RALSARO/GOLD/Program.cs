@@ -1,11 +1,5 @@
-using Perforce.P4;
-using RALSARO.P4;
-using System.Collections.Immutable;
-
 namespace RALSARO.GOLD
 {
-	using RALSARO.P4;
-	using System.Text.Json;
 	public class Program
 	{
 		public static int Main(string[] args)

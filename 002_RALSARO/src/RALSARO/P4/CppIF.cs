@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using RALSARO.P4;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
