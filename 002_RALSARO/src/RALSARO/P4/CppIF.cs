@@ -23,12 +23,12 @@ namespace RALSARO.P4
         }
         public static string P4_SyncFiles(Dictionary<string, string> args)
         {
-            string workunit = args.GetValueOrDefault("workspace") ?? "";
+            string workspace = args.GetValueOrDefault("workspace") ?? "";
             string depotPath = args.GetValueOrDefault("depotPath") ?? "";
             string revision = args.GetValueOrDefault("revision") ?? "";
             string extension = args.GetValueOrDefault("extension") ?? "";
             if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
-            var workSpacePathList =  p4Client?.SyncFiles(workunit, depotPath, revision, extension);
+            var workSpacePathList =  p4Client?.SyncFiles(workspace, depotPath, revision, extension);
             var ret = new JsonObject();
             var fileListObj = new JsonArray();
             if (workSpacePathList != null) {
@@ -80,7 +80,7 @@ namespace RALSARO.P4
         /// </returns>
 
         public static string P4_ExportAudioToProject(Dictionary<string, string> args) {
-            string workunit = args.GetValueOrDefault("workspace") ?? "";
+            string workspace = args.GetValueOrDefault("workspace") ?? "";
             string depotPath = args.GetValueOrDefault("depotPath") ?? "";
             string toDir = args.GetValueOrDefault("toDir") ?? "";
             int revision = int.Parse(args.GetValueOrDefault("revision") ?? "-1");
@@ -88,7 +88,7 @@ namespace RALSARO.P4
             bool toProjectDir = bool.Parse(args.GetValueOrDefault("toProjectDir") ?? "false");
             string projectPath = args.GetValueOrDefault("projectPath") ?? "";
             if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
-            var fileList = p4Client?.ExportAudioToProject(workunit, depotPath,toDir,revision, extension, toProjectDir,projectPath);
+            var fileList = p4Client?.ExportAudioToProject(workspace, depotPath,toDir,revision, extension, toProjectDir,projectPath);
             var ret = new JsonObject();
             var fileListObj = new JsonArray();
             if (fileList != null) {

@@ -58,7 +58,7 @@ namespace RALSARO_cslib.P4
 		public void Disconnect() { 
 			if (_connection != null)_connection.Dispose();
 		}
-		public List<string>? SyncFiles(string workunit,string depotPath, string? revision = null, string? extension = null) {
+		public List<string>? SyncFiles(string workspace,string depotPath, string? revision = null, string? extension = null) {
 			if (_connection == null) return null;
 			try {
 				
@@ -85,7 +85,7 @@ namespace RALSARO_cslib.P4
 				if (pathType == PathType.Directory && !string.IsNullOrEmpty(extension)) depotPath += extension;
 				_connection.Disconnect();
 				_connection.Client = new Perforce.P4.Client();
-				_connection.Client.Name = workunit;
+				_connection.Client.Name = workspace;
 				_connection.Connect(null);
 				// 指定したバージョンの wav ファイルをワークスペースと同期する (正常に同期された場合、同期された wav ファイルの一覧が得られる)
 				fileSpec = new FileSpec(new DepotPath(depotPath), versionSpec);
@@ -99,11 +99,11 @@ namespace RALSARO_cslib.P4
 				throw;
 			}
 		}
-		public void CopyToDirectory(string folderPath, string workunit, string depotPath, string? revision = null, string extension = "wav") {
+		public void CopyToDirectory(string folderPath, string workspace, string depotPath, string? revision = null, string extension = "wav") {
 			if (_connection == null || _connection.Status != ConnectionStatus.Online) {
 				return;
 			}
-			var wavePathList = SyncFiles(workunit, depotPath, revision, extension);
+			var wavePathList = SyncFiles(workspace, depotPath, revision, extension);
 			if (wavePathList != null){ 
 				foreach (var wavePath in wavePathList) {
 					var fileName = Path.GetFileName(wavePath);
