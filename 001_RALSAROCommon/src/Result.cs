@@ -5,9 +5,9 @@ namespace RALSARO.Common
     public class Result
     {
         /// <summary>
-        /// Zero matches ErrorCode.Success, so a new Result reports success until a code is set.
+        /// A new Result reports success until a code is set.
         /// </summary>
-        public int ErrorCode { get; set; } = 0;
+        public int ErrorCode { get; set; } = (int)RALSARO.Common.ErrorCode.Success;
         public string ErrorMessage { get; set; } = string.Empty;
         /// <summary>
         /// Defaults to an empty JSON object rather than an empty string, so it stays parseable as

@@ -37,7 +37,7 @@ namespace RALSARO.GOLD {
 				result.ErrorMessage = ex.Message;
 			}
 			catch (Exception ex) {
-				result.ErrorCode = 1;
+				result.ErrorCode = (int)RALSARO.Common.ErrorCode.UnkownError;
 				result.ErrorMessage = ex.Message;
 			}
 			return JsonSerializer.Serialize(result);
