@@ -27,7 +27,7 @@ namespace RALSARO.Common
             {
                 while (System.IO.Path.Exists(path))
                 {
-                    path = System.IO.Path.Combine(directory, $"{file_name }_{number.ToString()}{ext}");
+                    path = System.IO.Path.Combine(directory, $"{file_name}_{number}{ext}");
                     number = number + 1;
                 }
             }

@@ -25,7 +25,6 @@ namespace RALSARO.GOLD
                     try {
                         List<byte> byteList = new List<byte>();
                         var buff = new byte[50];
-                        string jsonResult = "";
                         int byteSize = 0;
                         do {
                             if (stream.CanRead) {
@@ -33,7 +32,7 @@ namespace RALSARO.GOLD
                                 byteList.InsertRange(byteList.Count, buff[..byteSize]);
                             }
                         } while (byteSize > 0 && (stream.DataAvailable || !IsWholeJson(byteList)));
-                        jsonResult += System.Text.Encoding.UTF8.GetString(byteList.ToArray(), 0, byteList.Count);
+                        var jsonResult = System.Text.Encoding.UTF8.GetString(byteList.ToArray(), 0, byteList.Count);
                         jsonResult = jsonResult.TrimEnd('\0');
                         var jsonResponse = function.Exec(jsonResult);
                         var sendBuf = System.Text.Encoding.UTF8.GetBytes(jsonResponse);

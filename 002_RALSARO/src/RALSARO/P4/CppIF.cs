@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -28,11 +27,11 @@ namespace RALSARO.P4
             string revision = args.GetValueOrDefault("revision") ?? "";
             string extension = args.GetValueOrDefault("extension") ?? "";
             if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
-            var workSpacePathList =  p4Client?.SyncFiles(workspace, depotPath, revision, extension);
+            var workSpacePathList =  p4Client.SyncFiles(workspace, depotPath, revision, extension);
             var ret = new JsonObject();
             var fileListObj = new JsonArray();
             if (workSpacePathList != null) {
-                workSpacePathList.ToList().ForEach(x => fileListObj.Add(x));
+                workSpacePathList.ForEach(x => fileListObj.Add(x));
             }
             ret["fileList"] = fileListObj;
             return ret.ToString();
@@ -53,11 +52,11 @@ namespace RALSARO.P4
 			}
 			bool isRegex = bool.Parse(args.GetValueOrDefault("isRegex") ?? "false");
 			if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
-			var fileList = p4Client?.ExportToDirectory(workspace, toDir, depotPath, fileWriteMode, revision, exclusionList, isRegex);
+			var fileList = p4Client.ExportToDirectory(workspace, toDir, depotPath, fileWriteMode, revision, exclusionList, isRegex);
 			var ret = new JsonObject();
 			var fileListObj = new JsonArray();
 			if (fileList != null) {
-				fileList.ToList().ForEach(x => fileListObj.Add(x));
+				fileList.ForEach(x => fileListObj.Add(x));
 			}
 			ret["fileList"] = fileListObj;
 			var options = new JsonSerializerOptions { WriteIndented = false };
@@ -88,11 +87,11 @@ namespace RALSARO.P4
             bool toProjectDir = bool.Parse(args.GetValueOrDefault("toProjectDir") ?? "false");
             string projectPath = args.GetValueOrDefault("projectPath") ?? "";
             if (p4Client == null) throw new CsCommon.CommonExeption(Common.ErrorCode.P4NotConnected);
-            var fileList = p4Client?.ExportAudioToProject(workspace, depotPath,toDir,revision, extension, toProjectDir,projectPath);
+            var fileList = p4Client.ExportAudioToProject(workspace, depotPath,toDir,revision, extension, toProjectDir,projectPath);
             var ret = new JsonObject();
             var fileListObj = new JsonArray();
             if (fileList != null) {
-                fileList.ToList().ForEach(x => fileListObj.Add(x));
+                fileList.ForEach(x => fileListObj.Add(x));
             }
             ret["fileList"] = fileListObj;
             var options = new JsonSerializerOptions { WriteIndented = false }; // 改行を消したいので

@@ -66,7 +66,7 @@ namespace RALSARO_cslib.P4
 				SyncFilesCmdFlags.Force, -1, 0, 0, 0, 0, 0);
 				VersionSpec? versionSpec=null;
 				FileSpec fileSpec;
-				if(!string.IsNullOrEmpty(revision)) versionSpec = VersionSpec.CreateVersionInstance(revision.ToString());
+				if(!string.IsNullOrEmpty(revision)) versionSpec = VersionSpec.CreateVersionInstance(revision);
 				var pathType = GetPathType(depotPath);
 				if (pathType != null) {
 					switch (pathType) {
