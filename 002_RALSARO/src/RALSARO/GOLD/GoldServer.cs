@@ -32,9 +32,9 @@ namespace RALSARO.GOLD
                                 byteList.InsertRange(byteList.Count, buff[..byteSize]);
                             }
                         } while (byteSize > 0 && (stream.DataAvailable || !IsWholeJson(byteList)));
-                        var jsonResult = System.Text.Encoding.UTF8.GetString(byteList.ToArray(), 0, byteList.Count);
-                        jsonResult = jsonResult.TrimEnd('\0');
-                        var jsonResponse = function.Exec(jsonResult);
+                        var jsonRequest = System.Text.Encoding.UTF8.GetString(byteList.ToArray(), 0, byteList.Count);
+                        jsonRequest = jsonRequest.TrimEnd('\0');
+                        var jsonResponse = function.Exec(jsonRequest);
                         var sendBuf = System.Text.Encoding.UTF8.GetBytes(jsonResponse);
                         stream.Write(sendBuf, 0, sendBuf.Length);
                     }
