@@ -206,8 +206,8 @@ namespace RALSARO.P4 {
 			return fileList;
 		}
 
-		private bool MatchInList(string str, List<string> pattterList, bool isRegex) {
-			foreach (var pattern in pattterList) { 
+		private bool MatchInList(string str, List<string> patternList, bool isRegex) {
+			foreach (var pattern in patternList) { 
 				if (isRegex) {
 					if (!System.Text.RegularExpressions.Regex.IsMatch(str, pattern)) continue;
 					return true;
@@ -271,15 +271,15 @@ namespace RALSARO.P4 {
 			}
 			if (toDir == "") toDir = $"Perforce_rev_{revision}"; //指定がなかったら、リビジョン名で置く
 			if (toProjectDir) toDir = Path.Combine(projectPath, toDir);
-			var exlusionList = new List<string>();
+			var exclusionList = new List<string>();
 			if (!string.IsNullOrEmpty(extension)) {
 				// 拡張子が存在する場合、正規表現パターンを生成
 				string regexPattern = @"^(?!.*\." + extension + ").*$";
-				exlusionList.Add(regexPattern);
+				exclusionList.Add(regexPattern);
 
 			}
 
-			return ExportToDirectory(workspace, toDir, depotPath, (int)FileWriteMode.Overwrite, syncRevision, exlusionList, true);
+			return ExportToDirectory(workspace, toDir, depotPath, (int)FileWriteMode.Overwrite, syncRevision, exclusionList, true);
 		}
 
 	}
